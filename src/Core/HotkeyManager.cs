@@ -1,0 +1,391 @@
+/*
+ * Keeps one process-wide registry of hotkeys and routes keyboard hook and gamepad events to them.
+ * Keyboard hotkeys live in a flat array indexed by modifier flags and virtual-key code. Gamepad
+ * buttons live in two dictionaries, split by whether the code is a defined Xbutton value. Key-down
+ * events OR the held modifier flags into a shared field and remember a matched hotkey. The next
+ * key event runs that hotkey's action and re-sends key-downs for held modifiers the system reports
+ * as up, and key-up clears that modifier's flag. Enabling or disabling any hotkey can start or
+ * stop the gamepad poller.
+ */
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Threading;
+using Trainer;
+
+namespace Core
+{
+    internal class HotkeyManager
+    {
+        /// <summary>
+        /// Modifier flag for each virtual-key code, taken from ModifierKeyMap's 256-entry table;
+        /// non-modifier keys map to None.
+        /// </summary>
+        private static readonly IReadOnlyList<ModifierKey> mapping;
+        /// <summary>
+        /// Single instance, created lazily by GetInstance.
+        /// </summary>
+        private static HotkeyManager modifiers;
+        /// <summary>
+        /// Every defined Xbutton value; a button code found here is stored in xButtonHotKeys, and
+        /// any other code goes to mouseHotKeys.
+        /// </summary>
+        private static readonly List<Xbutton> xButtons;
+        /// <summary>
+        /// Keyboard hotkeys indexed by GetHotKeyIndex, so each modifier combination owns its own
+        /// 512-slot block.
+        /// </summary>
+        private readonly HotKey[] hotKeys;
+        private readonly Dictionary<Xbutton, HotKey> mouseHotKeys;
+        private readonly Dictionary<Xbutton, HotKey> xButtonHotKeys;
+        /// <summary>
+        /// Hotkey matched by the last key-down and not yet acted on; the following key event
+        /// executes it and then clears it.
+        /// </summary>
+        private HotKey currentHotKey;
+        /// <summary>
+        /// Modifier flags currently held; key-down adds a flag and key-up removes it, both looked
+        /// up in mapping.
+        /// </summary>
+        private ModifierKey key;
+        private Dispatcher dispatcher;
+
+        private HotkeyManager()
+        {
+            mouseHotKeys = new Dictionary<Xbutton, HotKey>();
+            xButtonHotKeys = new Dictionary<Xbutton, HotKey>();
+            var maxModifier = Enum.GetValues(typeof(ModifierKey)).Cast<int>().Max();
+            // The array gets one 512-slot block per unit of the largest ModifierKey value; for
+            // example, a largest value of 128 gives 65536 slots.
+            hotKeys = new HotKey[512 * maxModifier];
+
+            // Because the constructor subscribes, the first GetInstance call is what wires the
+            // keyboard hook and gamepad events.
+            RegisterEvents();
+        }
+
+        /// <summary>
+        /// Gets or sets the dispatcher on which gamepad button actions are invoked.
+        /// </summary>
+        public Dispatcher Dispatcher
+        {
+            get { return dispatcher; }
+            set { dispatcher = value; }
+        }
+
+        public static HotkeyManager GetInstance()
+        {
+            // Creates the instance on the first call without locking; later calls return the same
+            // object.
+            return modifiers ?? (modifiers = new HotkeyManager());
+        }
+
+        /// <summary>
+        /// Registers a new hotkey.
+        /// </summary>
+        /// <param name="h"></param>
+        public void RegisterHotkey(HotKey h)
+        {
+            if (h.IsEmpty())
+                return;
+
+            // Every registered hotkey reports enable changes to isEnabledCallback, which decides
+            // whether the gamepad poller runs.
+            h.AddEnabledChangedHandler(new Action<bool>(isEnabledCallback));
+
+            if (h.GetHotKeyType() == KeyType.Key)
+            {
+                // The same modifier and key code always give the same slot, so a new hotkey
+                // replaces the old one; the old one is told it was released before the new one is
+                // raised as pressed.
+                var index = GetHotKeyIndex((int)h.GetModifier(), h.KeyCode, h.GetOemCode());
+                // Remove the old hotkey
+                hotKeys[index]?.RaiseReleased();
+
+                // Add the new hotkey
+                hotKeys[index] = h;
+                h.RaisePressed();
+                return;
+            }
+
+            HotKey existeHotKey;
+            // Replacing an existing button entry raises Released on the old hotkey and stores the
+            // new one without raising Pressed; only a first entry raises Pressed.
+            if (IsXButton((Xbutton)h.KeyCode))
+            {
+                if (xButtonHotKeys.TryGetValue((Xbutton)h.KeyCode, out existeHotKey))
+                {
+                    existeHotKey.RaiseReleased();
+                    xButtonHotKeys[(Xbutton)h.KeyCode] = h;
+                }
+                else
+                {
+                    xButtonHotKeys.Add((Xbutton)h.KeyCode, h);
+                    h.RaisePressed();
+                }
+                return;
+            }
+
+            // Same replace-or-add rule as for Xbutton codes, applied to codes outside the Xbutton
+            // set.
+            if (mouseHotKeys.TryGetValue((Xbutton)h.KeyCode, out existeHotKey))
+            {
+                existeHotKey.RaiseReleased();
+                mouseHotKeys[(Xbutton)h.KeyCode] = h;
+                return;
+            }
+
+            mouseHotKeys.Add((Xbutton)h.KeyCode, h);
+            h.RaisePressed();
+        }
+
+        /// <summary>
+        /// Occurs when a hotkey is enabled or disabled; starts or stops gamepad polling.
+        /// </summary>
+        /// <param name="e"></param>
+        private void isEnabledCallback(bool e)
+        {
+            var poller = GamepadPoller.Instance();
+            // Returns at once when the poller's running state already equals the reported flag;
+            // for example, enabling a hotkey while polling is already on stops here.
+            if (poller.IsPolling() == e)
+                return;
+
+            // Otherwise polling runs exactly when at least one gamepad hotkey is enabled, no
+            // matter which hotkey raised the change.
+            var hasHotkeys = mouseHotKeys.Values.Any(key => key.Enable)
+                || xButtonHotKeys.Values.Any(key => key.Enable);
+            if (hasHotkeys)
+                poller.Start();
+            else
+                poller.Stop();
+        }
+
+        /// <summary>
+        /// Unregisters a hotkey.
+        /// </summary>
+        /// <param name="hk"></param>
+        public void UnregisterHotkey(HotKey hk)
+        {
+            if (hk.IsEmpty())
+                return;
+
+            if (hk.GetHotKeyType() == KeyType.Key)
+            {
+                // Releases and clears whatever hotkey holds this slot, even if it is a different
+                // object bound to the same combination.
+                var index = GetHotKeyIndex((int)hk.GetModifier(), hk.KeyCode, hk.GetOemCode());
+                hotKeys[index]?.RaiseReleased();
+                hotKeys[index] = null;
+            }
+            else
+            {
+                if (IsXButton((Xbutton)hk.KeyCode))
+                {
+                    HotKey existeHotKey;
+                    if (xButtonHotKeys.TryGetValue((Xbutton)hk.KeyCode, out existeHotKey))
+                    {
+                        xButtonHotKeys.Remove((Xbutton)hk.KeyCode);
+                        existeHotKey.RaiseReleased();
+                    }
+                }
+                else
+                {
+                    HotKey existeHotKey;
+                    if (mouseHotKeys.TryGetValue((Xbutton)hk.KeyCode, out existeHotKey))
+                    {
+                        mouseHotKeys.Remove((Xbutton)hk.KeyCode);
+                        existeHotKey.RaiseReleased();
+                    }
+                }
+            }
+
+            // The enable-change handler is detached in every branch, including when no matching
+            // entry was found.
+            hk.RemoveEnabledChangedHandler(new Action<bool>(isEnabledCallback));
+        }
+
+        /// <summary>
+        /// Gets the index of hotKeys for the specified virtual-key code.
+        /// </summary>
+        /// <param name="modifiers"></param>
+        /// <param name="virtualKeyCode"></param>
+        /// <param name="virtualKeyCodeAlt"></param>
+        /// <returns>hotKeys index</returns>
+        private static int GetHotKeyIndex(int modifiers, int virtualKeyCode, int virtualKeyCodeAlt)
+        {
+            // Example: modifier flags 3 with virtual key 0x41 give 3*512+65 = 1601. Only key code
+            // 0xff adds the alternate code, so keys that share 0xff are told apart by it.
+            return (modifiers * 512) + virtualKeyCode
+                    + (virtualKeyCode == 0xff ? virtualKeyCodeAlt : 0);
+        }
+
+        /// <summary>
+        /// Occurs when a key is pressed.
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void Hook_KeyDown(object sender, KeyHookEventArgs e)
+        {
+            // Injected and active-state events are ignored and leave key and currentHotKey
+            // unchanged.
+            if (e.IsInjected())
+                return;
+
+            if (AppState.IsActive)
+                return;
+
+            if (e.KeyValue < 512)
+            {
+                var m = mapping[e.KeyValue];
+
+                // Modifier keys add their flag; other keys map to None and leave key unchanged.
+                key |= m;
+
+                if (m == ModifierKey.None)
+                {
+                    // Looks up the combination of held modifiers, key code and the event's scan
+                    // code.
+                    var index = GetHotKeyIndex((int)key, e.KeyValue, e.GetScanCode());
+
+                    var hotKey = hotKeys[index];
+                    if (hotKey != null)
+                    {
+                        if (hotKey.Enable)
+                            hotKey.NotifyModifierChanged(key);
+
+                        currentHotKey = hotKey;
+
+                        // A match is marked handled and returns early, so currentHotKey survives
+                        // until the next key event.
+                        e.SetHandled(true);
+                        return;
+                    }
+                }
+
+                // Reached for a modifier key or an unmatched key. A pending hotkey runs its action
+                // with the held modifiers, then each held modifier key that GetKeyState reports as
+                // up gets a simulated key-down.
+                if (currentHotKey != null)
+                {
+                    if (currentHotKey.Enable)
+                        currentHotKey.ExecuteAction(key);
+
+                    foreach (var el in ModifierKeyMap.GetKeysForModifier(key))
+                    {
+                        if (!KeyboardSimulator.IsKeyDown(el))
+                            KeyboardSimulator.SendKeyDown(el);
+                    }
+                }
+            }
+            // Cleared on every path that does not return early, including key codes of 512 and
+            // above.
+            currentHotKey = null;
+        }
+
+        /// <summary>
+        /// Occurs when a key is released.
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void Hook_KeyUp(object sender, KeyHookEventArgs e)
+        {
+            if (e.IsInjected())
+                return;
+
+            if (AppState.IsActive)
+                return;
+
+            // Codes of 512 or more leave key and currentHotKey untouched.
+            if (e.KeyValue >= 512)
+                return;
+
+            var m = mapping[e.KeyValue];
+
+            if (currentHotKey != null)
+            {
+                if (currentHotKey.Enable)
+                    currentHotKey.ExecuteAction(key);
+
+                // Only the event whose key code and scan code equal the hotkey's key code and OEM
+                // code is marked handled.
+                if (currentHotKey.KeyCode == e.KeyValue
+                    && currentHotKey.GetOemCode() == e.GetScanCode())
+                {
+                    e.SetHandled(true);
+                }
+
+                // When the hotkey's modifiers include either Windows key, a full Left Ctrl press
+                // and release is sent after the action.
+                if ((currentHotKey.GetModifier() & (ModifierKey.LWin | ModifierKey.RWin)) != 0)
+                    KeyboardSimulator.SendKeyPress(Keys.LControlKey);
+
+                foreach (var el in ModifierKeyMap.GetKeysForModifier(key))
+                {
+                    if (!KeyboardSimulator.IsKeyDown(el))
+                        KeyboardSimulator.SendKeyDown(el);
+                }
+
+                currentHotKey = null;
+            }
+
+            // The released key's flag is removed last, so the action and the re-sent key-downs
+            // above still see it as held.
+            key &= ~(m);
+        }
+
+        /// <summary>
+        /// Hook_KeyDown is attached through SubscribeKeyUp and Hook_KeyUp through SubscribeKeyDown.
+        /// Tapped buttons are looked up in mouseHotKeys and Pressed buttons in xButtonHotKeys.
+        /// </summary>
+        private void RegisterEvents()
+        {
+            KeyboardHook.SubscribeKeyUp(new KeyboardHook.KeyboardHookHandler(Hook_KeyDown));
+            KeyboardHook.SubscribeKeyDown(new KeyboardHook.KeyboardHookHandler(Hook_KeyUp));
+            GamepadPoller.Instance().Tapped += new GamepadPoller.ButtonEventHandler(MouseSender_Callback);
+            GamepadPoller.Instance().Pressed += new GamepadPoller.ButtonEventHandler(XSender_Callback);
+        }
+
+        private bool IsXButton(Xbutton button)
+        {
+            // Linear search over all defined Xbutton values.
+            foreach (var xButton in xButtons)
+            {
+                if (button == xButton)
+                    return true;
+            }
+
+            return false;
+        }
+
+        private void XSender_Callback(Xbutton button)
+        {
+            HotKey hk;
+            if (xButtonHotKeys.TryGetValue(button, out hk)
+                && hk.Enable)
+            {
+                // Invoke runs the action on the dispatcher's thread and waits for it to finish.
+                // Dispatcher starts out null, so it must be set before gamepad events arrive.
+                Dispatcher.Invoke(new Action(() => hk.ExecuteAction(ModifierKey.None)));
+            }
+        }
+
+        private void MouseSender_Callback(Xbutton button)
+        {
+            HotKey hk;
+            if (mouseHotKeys.TryGetValue(button, out hk)
+                && hk.Enable)
+            {
+                Dispatcher.Invoke(new Action(() => hk.ExecuteAction(ModifierKey.None)));
+            }
+        }
+
+        static HotkeyManager()
+        {
+            // Calling GetModifierTable runs ModifierKeyMap's static constructor first, so its
+            // bindings exist before the table is built.
+            mapping = ModifierKeyMap.GetModifierTable();
+            xButtons = Enum.GetValues(typeof(Xbutton)).Cast<Xbutton>().ToList();
+        }
+    }
+}

@@ -1,0 +1,66 @@
+/*
+ * Records one key combination from the global keyboard hooks. While running it swallows every key
+ * event and tracks which modifier keys are held. When a non-modifier key is released, it reports
+ * the held modifiers with that key's code and scan code, then unhooks itself. Start and Stop are
+ * idempotent, and Global.GlobalKeyCapture stays true while running so the controller ignores keys.
+ */
+using System.Collections.Generic;
+
+namespace Trainer
+{
+    internal class HotKeyCapture
+    {
+        public delegate void CaptureComplete(ModifierKey modifierKeys, int keyCode, int scanCode);
+
+        private static readonly IReadOnlyList<ModifierKey> FilterKeys = KeyMap.GetModifierKeys();
+        private ModifierKey _modifierKeys;
+        private bool _runing;
+
+        public event CaptureComplete Complete;
+
+        public void Start()
+        {
+            if (_runing) return;
+            Global.GlobalKeyCapture = true;
+            _runing = true;
+            _modifierKeys = ModifierKey.None;
+            HookManager.KeyDown += OnKeyDown;
+            HookManager.KeyUp += OnKeyUp;
+        }
+
+        public void Stop()
+        {
+            if (!_runing) return;
+            Global.GlobalKeyCapture = false;
+            _runing = false;
+            HookManager.KeyDown -= OnKeyDown;
+            HookManager.KeyUp -= OnKeyUp;
+        }
+
+        private void OnKeyDown(object sender, KeyboardInputEventArgs e)
+        {
+            if (_runing) e.Handled = true;
+            else return;
+            if (e.KeyValue < 256)
+                _modifierKeys |= FilterKeys[e.KeyValue];
+        }
+
+        private void OnKeyUp(object sender, KeyboardInputEventArgs e)
+        {
+            if (_runing) e.Handled = true;
+            else return;
+            if (e.KeyValue < 256)
+            {
+                // A modifier released before the main key loses its bit first, so only modifiers
+                // still held when the main key comes up are reported.
+                var upkey = FilterKeys[e.KeyValue];
+                _modifierKeys &= ~upkey;
+                if (upkey == ModifierKey.None)
+                {
+                    Complete?.Invoke(_modifierKeys, e.KeyValue, e.ScanCode);
+                    Stop();
+                }
+            }
+        }
+    }
+}
