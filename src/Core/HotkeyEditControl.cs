@@ -260,7 +260,7 @@ namespace Core
 		/// <summary>
 		/// May be null, in which case ExecuteAction does nothing.
 		/// </summary>
-		private readonly HotKeyAction action;
+		private readonly ICommandExecuteor action;
 		private bool enable;
 		private ModifierKey modifier;
 		private HotKeyType hotKeyType;
@@ -415,7 +415,7 @@ namespace Core
 			while( current != original );
 		}
 
-		public HotKey( HotKeyAction action )
+		public HotKey( ICommandExecuteor action )
 		{
 			this.action = action;
 		}

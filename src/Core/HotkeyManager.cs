@@ -55,9 +55,10 @@ namespace Core
             mouseHotKeys = new Dictionary<Xbutton, HotKey>();
             xButtonHotKeys = new Dictionary<Xbutton, HotKey>();
             var maxModifier = Enum.GetValues(typeof(ModifierKey)).Cast<int>().Max();
-            // The array gets one 512-slot block per unit of the largest ModifierKey value; for
-            // example, a largest value of 128 gives 65536 slots.
-            hotKeys = new HotKey[512 * maxModifier];
+            // The array gets one 512-slot block per set of held flags, which reach twice the
+            // largest ModifierKey value less one; for example, a largest value of 128 gives
+            // 131072 slots.
+            hotKeys = new HotKey[512 * maxModifier * 2];
 
             // Because the constructor subscribes, the first GetInstance call is what wires the
             // keyboard hook and gamepad events.
@@ -93,7 +94,7 @@ namespace Core
             // whether the gamepad poller runs.
             h.AddEnabledChangedHandler(new Action<bool>(isEnabledCallback));
 
-            if (h.GetHotKeyType() == KeyType.Key)
+            if (h.GetHotKeyType() == HotKeyType.OrdinaryKey)
             {
                 // The same modifier and key code always give the same slot, so a new hotkey
                 // replaces the old one; the old one is told it was released before the new one is
@@ -170,7 +171,7 @@ namespace Core
             if (hk.IsEmpty())
                 return;
 
-            if (hk.GetHotKeyType() == KeyType.Key)
+            if (hk.GetHotKeyType() == HotKeyType.OrdinaryKey)
             {
                 // Releases and clears whatever hotkey holds this slot, even if it is a different
                 // object bound to the same combination.
@@ -232,7 +233,7 @@ namespace Core
             if (e.IsInjected())
                 return;
 
-            if (AppState.IsActive)
+            if (Global.GlobalKeyCapture)
                 return;
 
             if (e.KeyValue < 512)
@@ -293,7 +294,7 @@ namespace Core
             if (e.IsInjected())
                 return;
 
-            if (AppState.IsActive)
+            if (Global.GlobalKeyCapture)
                 return;
 
             // Codes of 512 or more leave key and currentHotKey untouched.

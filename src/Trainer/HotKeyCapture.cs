@@ -5,6 +5,7 @@
  * idempotent, and Global.GlobalKeyCapture stays true while running so the controller ignores keys.
  */
 using System.Collections.Generic;
+using Core;
 
 namespace Trainer
 {
@@ -12,7 +13,7 @@ namespace Trainer
     {
         public delegate void CaptureComplete(ModifierKey modifierKeys, int keyCode, int scanCode);
 
-        private static readonly IReadOnlyList<ModifierKey> FilterKeys = KeyMap.GetModifierKeys();
+        private static readonly IReadOnlyList<ModifierKey> FilterKeys = ModifierKeyMap.GetModifierTable();
         private ModifierKey _modifierKeys;
         private bool _runing;
 
@@ -24,8 +25,10 @@ namespace Trainer
             Global.GlobalKeyCapture = true;
             _runing = true;
             _modifierKeys = ModifierKey.None;
-            HookManager.KeyDown += OnKeyDown;
-            HookManager.KeyUp += OnKeyUp;
+            // KeyboardHook hands key-down messages to its KeyUp list and key-up messages to its
+            // KeyDown list, so the handlers are subscribed crossed.
+            KeyboardHook.SubscribeKeyUp(OnKeyDown);
+            KeyboardHook.SubscribeKeyDown(OnKeyUp);
         }
 
         public void Stop()
@@ -33,21 +36,21 @@ namespace Trainer
             if (!_runing) return;
             Global.GlobalKeyCapture = false;
             _runing = false;
-            HookManager.KeyDown -= OnKeyDown;
-            HookManager.KeyUp -= OnKeyUp;
+            KeyboardHook.UnsubscribeKeyUp(OnKeyDown);
+            KeyboardHook.UnsubscribeKeyDown(OnKeyUp);
         }
 
-        private void OnKeyDown(object sender, KeyboardInputEventArgs e)
+        private void OnKeyDown(object sender, KeyHookEventArgs e)
         {
-            if (_runing) e.Handled = true;
+            if (_runing) e.SetHandled(true);
             else return;
             if (e.KeyValue < 256)
                 _modifierKeys |= FilterKeys[e.KeyValue];
         }
 
-        private void OnKeyUp(object sender, KeyboardInputEventArgs e)
+        private void OnKeyUp(object sender, KeyHookEventArgs e)
         {
-            if (_runing) e.Handled = true;
+            if (_runing) e.SetHandled(true);
             else return;
             if (e.KeyValue < 256)
             {
@@ -57,7 +60,7 @@ namespace Trainer
                 _modifierKeys &= ~upkey;
                 if (upkey == ModifierKey.None)
                 {
-                    Complete?.Invoke(_modifierKeys, e.KeyValue, e.ScanCode);
+                    Complete?.Invoke(_modifierKeys, e.KeyValue, e.GetScanCode());
                     Stop();
                 }
             }

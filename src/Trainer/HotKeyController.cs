@@ -8,6 +8,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Core;
 
 namespace Trainer
 {
@@ -27,7 +28,8 @@ namespace Trainer
 
         private HotKeyController()
         {
-            _modifierKeyCount = Enum.GetValues(typeof (ModifierKey)).Cast<int>().Max();
+            // Held flags reach twice the largest value less one, so each key gets that many slots.
+            _modifierKeyCount = Enum.GetValues(typeof (ModifierKey)).Cast<int>().Max()*2;
             var count = KeyCount*_modifierKeyCount;
             _hotKeys = new HotKey[count];
             Register();
@@ -62,17 +64,18 @@ namespace Trainer
         private int GetHotKeyIndex(int modifierKeys, int keyCode, int scanCode)
         {
             // Scan codes only distinguish keys whose virtual code is 255 and are dropped for any
-            // other key. With M as the largest ModifierKey value, key code 65 with no modifiers
-            // maps to 65*M, and code 255 with scan code 10 maps to 265*M plus the modifier bits.
+            // other key. With M as twice the largest ModifierKey value, key code 65 with no
+            // modifiers maps to 65*M, and code 255 with scan code 10 maps to 265*M plus the
+            // modifier bits.
             if (keyCode != 255) scanCode = 0;
             return modifierKeys + (_modifierKeyCount*(keyCode + scanCode));
         }
 
-        private void KeyDown(object sender, KeyboardInputEventArgs e)
+        private void KeyDown(object sender, KeyHookEventArgs e)
         {
             // Simulated events are skipped so the modifier re-presses sent below do not feed back
             // into the tracking.
-            if (e.Simulated)
+            if (e.IsInjected())
                 return;
             if (Global.GlobalKeyCapture)
                 return;
@@ -82,7 +85,7 @@ namespace Trainer
                 _modifierKeys = _modifierKeys | key;
                 if (key == ModifierKey.None) // 正常键
                 {
-                    var index = GetHotKeyIndex((int) _modifierKeys, e.KeyValue, e.ScanCode);
+                    var index = GetHotKeyIndex((int) _modifierKeys, e.KeyValue, e.GetScanCode());
                     var hotKey = _hotKeys[index];
                     if (hotKey != null)
                     {
@@ -90,7 +93,7 @@ namespace Trainer
                         // Returning keeps this as the pending hotkey, so auto-repeat of the same
                         // combination keeps hitting it without firing the command.
                         _lastHotKey = hotKey;
-                        e.Handled = true;
+                        e.SetHandled(true);
                         return;
                     }
                 }
@@ -99,19 +102,19 @@ namespace Trainer
                 if (_lastHotKey != null)
                 {
                     _lastHotKey.OnUp(_modifierKeys);
-                    foreach (var modifierKey in KeyMap.MatchKeys(_modifierKeys))
+                    foreach (var modifierKey in ModifierKeyMap.GetKeysForModifier(_modifierKeys))
                     {
-                        if (!InputSimulator.IsKeyDown(modifierKey))
-                            InputSimulator.SimulateKeyDown(modifierKey);
+                        if (!KeyboardSimulator.IsKeyDown(modifierKey))
+                            KeyboardSimulator.SendKeyDown(modifierKey);
                     }
                 }
             }
             _lastHotKey = null;
         }
 
-        private void KeyUp(object sender, KeyboardInputEventArgs e)
+        private void KeyUp(object sender, KeyHookEventArgs e)
         {
-            if (e.Simulated)
+            if (e.IsInjected())
                 return;
             if (Global.GlobalKeyCapture)
                 return;
@@ -123,19 +126,19 @@ namespace Trainer
                     _lastHotKey.OnUp(_modifierKeys);
                     // Only the release of the hotkey's own key is swallowed; a modifier release
                     // still reaches other applications.
-                    if (_lastHotKey.KeyCode == e.KeyValue && _lastHotKey.ScanCode == e.ScanCode)
+                    if (_lastHotKey.KeyCode == e.KeyValue && _lastHotKey.ScanCode == e.GetScanCode())
                     {
-                        e.Handled = true;
+                        e.SetHandled(true);
                     }
                     // 要释放遗留的WIN按键，否则影响后面的其他应用
-                    if ((_lastHotKey.ModifierKeys & (ModifierKey.LWin | ModifierKey.RW)) != ModifierKey.None)
+                    if ((_lastHotKey.ModifierKeys & (ModifierKey.LWin | ModifierKey.RWin)) != ModifierKey.None)
                     {
-                        InputSimulator.SimulateKeyPress(Keys.LControlKey);
+                        KeyboardSimulator.SendKeyPress(Keys.LControlKey);
                     }
-                    foreach (var modifierKey in KeyMap.MatchKeys(_modifierKeys))
+                    foreach (var modifierKey in ModifierKeyMap.GetKeysForModifier(_modifierKeys))
                     {
-                        if (!InputSimulator.IsKeyDown(modifierKey))
-                            InputSimulator.SimulateKeyDown(modifierKey);
+                        if (!KeyboardSimulator.IsKeyDown(modifierKey))
+                            KeyboardSimulator.SendKeyDown(modifierKey);
                     }
                     _lastHotKey = null;
                 }
@@ -147,10 +150,11 @@ namespace Trainer
 
         private void Register()
         {
-            HookManager.KeyDown += KeyDown;
-            HookManager.KeyUp += KeyUp;
+            // Crossed, as in HotkeyManager: KeyboardHook hands key-down messages to its KeyUp list.
+            KeyboardHook.SubscribeKeyUp(KeyDown);
+            KeyboardHook.SubscribeKeyDown(KeyUp);
         }
 
-        private static readonly IReadOnlyList<ModifierKey> MkMap = KeyMap.GetModifierKeys();
+        private static readonly IReadOnlyList<ModifierKey> MkMap = ModifierKeyMap.GetModifierTable();
     }
 }

@@ -1,0 +1,11 @@
+/*
+ * Where a hotkey comes from: the keyboard (the default) or a controller's buttons.
+ */
+namespace Core
+{
+    internal enum HotKeyType
+    {
+        OrdinaryKey,
+        XboxControler
+    }
+}

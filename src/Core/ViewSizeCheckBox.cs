@@ -1,0 +1,11 @@
+/*
+ * The check box type the input views place in their XAML.
+ */
+using System.Windows.Controls;
+
+namespace Core
+{
+    internal class ViewSizeCheckBox : CheckBox
+    {
+    }
+}

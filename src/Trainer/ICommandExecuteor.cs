@@ -1,0 +1,10 @@
+/*
+ * The command a hotkey runs.
+ */
+namespace Trainer
+{
+    internal interface ICommandExecuteor
+    {
+        void Execute();
+    }
+}
