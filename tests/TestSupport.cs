@@ -75,8 +75,8 @@ internal sealed class KeyRecorder : IDisposable
 
     public KeyRecorder()
     {
-        KeyboardHook.SubscribeKeyUp(OnKeyDown);
-        KeyboardHook.SubscribeKeyDown(OnKeyUp);
+        KeyboardHook.SubscribeKeyDown(OnKeyDown);
+        KeyboardHook.SubscribeKeyUp(OnKeyUp);
     }
 
     private void OnKeyDown(object sender, KeyHookEventArgs e) => Record("down", e);
@@ -85,7 +85,7 @@ internal sealed class KeyRecorder : IDisposable
 
     public void Dispose()
     {
-        KeyboardHook.UnsubscribeKeyUp(OnKeyDown);
-        KeyboardHook.UnsubscribeKeyDown(OnKeyUp);
+        KeyboardHook.UnsubscribeKeyDown(OnKeyDown);
+        KeyboardHook.UnsubscribeKeyUp(OnKeyUp);
     }
 }

@@ -704,14 +704,14 @@ namespace Core
 			{
 				KeyboardLowLevelData data = ( KeyboardLowLevelData )Marshal.PtrToStructure( lParam, typeof( KeyboardLowLevelData ) );
 				if( KeyboardHook.keyUpHandlers != null // KeyUp != null
-					&& ( wParam == 256 || wParam == 260 ) )
+					&& ( wParam == 257 || wParam == 261 ) )
 				{
 					KeyHookEventArgs upArgs = new KeyHookEventArgs( ( Keys )data.VirtualKeyCode, data.ScanCode, KeyboardSimulator.IsSimulating );
 					KeyboardHook.keyUpHandlers( null, upArgs );
 					handled = upArgs.IsHandled();
 				}
 				if( KeyboardHook.keyDownHandlers != null // KeyDown != null
-					&& ( wParam == 257 || wParam == 261 ) )
+					&& ( wParam == 256 || wParam == 260 ) )
 				{
 					KeyHookEventArgs downArgs = new KeyHookEventArgs( ( Keys )data.VirtualKeyCode, data.ScanCode, KeyboardSimulator.IsSimulating );
 					KeyboardHook.keyDownHandlers( null, downArgs );

@@ -336,13 +336,13 @@ namespace Core
         }
 
         /// <summary>
-        /// Hook_KeyDown is attached through SubscribeKeyUp and Hook_KeyUp through SubscribeKeyDown.
+        /// Hook_KeyDown is attached through SubscribeKeyDown and Hook_KeyUp through SubscribeKeyUp.
         /// Tapped buttons are looked up in mouseHotKeys and Pressed buttons in xButtonHotKeys.
         /// </summary>
         private void RegisterEvents()
         {
-            KeyboardHook.SubscribeKeyUp(new KeyboardHook.KeyboardHookHandler(Hook_KeyDown));
-            KeyboardHook.SubscribeKeyDown(new KeyboardHook.KeyboardHookHandler(Hook_KeyUp));
+            KeyboardHook.SubscribeKeyDown(new KeyboardHook.KeyboardHookHandler(Hook_KeyDown));
+            KeyboardHook.SubscribeKeyUp(new KeyboardHook.KeyboardHookHandler(Hook_KeyUp));
             GamepadPoller.Instance().Tapped += new GamepadPoller.ButtonEventHandler(MouseSender_Callback);
             GamepadPoller.Instance().Pressed += new GamepadPoller.ButtonEventHandler(XSender_Callback);
         }

@@ -25,10 +25,8 @@ namespace Trainer
             Global.GlobalKeyCapture = true;
             _runing = true;
             _modifierKeys = ModifierKey.None;
-            // KeyboardHook hands key-down messages to its KeyUp list and key-up messages to its
-            // KeyDown list, so the handlers are subscribed crossed.
-            KeyboardHook.SubscribeKeyUp(OnKeyDown);
-            KeyboardHook.SubscribeKeyDown(OnKeyUp);
+            KeyboardHook.SubscribeKeyDown(OnKeyDown);
+            KeyboardHook.SubscribeKeyUp(OnKeyUp);
         }
 
         public void Stop()
@@ -36,8 +34,8 @@ namespace Trainer
             if (!_runing) return;
             Global.GlobalKeyCapture = false;
             _runing = false;
-            KeyboardHook.UnsubscribeKeyUp(OnKeyDown);
-            KeyboardHook.UnsubscribeKeyDown(OnKeyUp);
+            KeyboardHook.UnsubscribeKeyDown(OnKeyDown);
+            KeyboardHook.UnsubscribeKeyUp(OnKeyUp);
         }
 
         private void OnKeyDown(object sender, KeyHookEventArgs e)

@@ -150,9 +150,8 @@ namespace Trainer
 
         private void Register()
         {
-            // Crossed, as in HotkeyManager: KeyboardHook hands key-down messages to its KeyUp list.
-            KeyboardHook.SubscribeKeyUp(KeyDown);
-            KeyboardHook.SubscribeKeyDown(KeyUp);
+            KeyboardHook.SubscribeKeyDown(KeyDown);
+            KeyboardHook.SubscribeKeyUp(KeyUp);
         }
 
         private static readonly IReadOnlyList<ModifierKey> MkMap = ModifierKeyMap.GetModifierTable();
