@@ -43,7 +43,7 @@ public class NotificationSoundsTests
             "pcm.!default { type file; slave.pcm \"null\"; file \"" + played + "\"; format \"raw\" }");
         try
         {
-            Registry.SetValue(@"HKEY_CURRENT_USER\AppEvents\Schemes\Apps\.Default\SystemNotification\.Default", "", sound);
+            Registry.SetValue(@"HKEY_CURRENT_USER\AppEvents\Schemes\Apps\.Default\SystemNotification\.Current", "", sound);
             var sounds = new NotificationSounds();
             sounds.Enable = false;
             sounds.PlaySound(0);

@@ -35,7 +35,7 @@ namespace Core
                 // A null value name reads the key's default value. GetValue gives null when the
                 // key is missing.
                 var filePath = (string)Registry.GetValue(
-                    @"HKEY_CURRENT_USER\AppEvents\Schemes\Apps\.Default\" + s + @"\.Default", null, null);
+                    @"HKEY_CURRENT_USER\AppEvents\Schemes\Apps\.Default\" + s + @"\.Current", null, null);
 
                 if (filePath != null && File.Exists(filePath))
                 {
