@@ -192,13 +192,13 @@ namespace Core
                     return -(float) value;
                 case DataType.Sbyte:
                 case DataType.SbytePtr:
-                    return -(sbyte) value;
+                    return (sbyte) -(sbyte) value;
                 case DataType.Byte:
                 case DataType.BytePtr:
                     return value;
                 case DataType.Short:
                 case DataType.ShortPtr:
-                    return -(short) value;
+                    return (short) -(short) value;
                 case DataType.UShort:
                 case DataType.UShortPtr:
                     return value;
@@ -636,6 +636,12 @@ namespace Core
         protected override void OnLostKeyboardFocus(KeyboardFocusChangedEventArgs e)
         {
             base.OnLostKeyboardFocus(e);
+            // Text left below Min while typing is raised to Min once the box loses focus.
+            if (Min != null && TryFormat(Text, out var formattedValue) && TryFormat(Min.ToString(), out var formattedMin)
+                && ((IComparable) formattedValue).CompareTo(formattedMin) < 0)
+            {
+                Text = Min.ToString();
+            }
         }
 
         /// <summary>
@@ -651,22 +657,25 @@ namespace Core
                 return;
             }
 
-            // Limits are parsed with the same kind and flags as the text, then compared as
-            // decimals. With Min 0 and Max 100 on Int, typing "150" sets Text to "100"; that
-            // assignment re-enters this method, 100 passes both checks, and ValueChanged reports
-            // 100.
+            // Limits are parsed with the same kind and flags as the text, so both are boxed as the
+            // same type and compared as such. With Min 0 and Max 100 on Int, typing "150" sets Text
+            // to "100"; that assignment re-enters this method, 100 passes both checks, and
+            // ValueChanged reports 100. While the box has focus, a value below Min is kept as typed
+            // but not stored, since more digits may still bring it into range; losing focus raises
+            // it to Min.
             if (Min != null && TryFormat(Min.ToString(), out var formattedMin))
             {
-                if (decimal.Parse(formattedValue.ToString()) < decimal.Parse(formattedMin.ToString()))
+                if (((IComparable) formattedValue).CompareTo(formattedMin) < 0)
                 {
-                    Text = Min.ToString();
+                    if (!IsKeyboardFocused)
+                        Text = Min.ToString();
                     return;
                 }
             }
 
             if (Max != null && TryFormat(Max.ToString(), out var formattedMax))
             {
-                if (decimal.Parse(formattedValue.ToString()) > decimal.Parse(formattedMax.ToString()))
+                if (((IComparable) formattedValue).CompareTo(formattedMax) > 0)
                 {
                     Text = Max.ToString();
                     return;
