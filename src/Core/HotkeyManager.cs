@@ -21,14 +21,14 @@ namespace Core
         /// Modifier flag for each virtual-key code, taken from ModifierKeyMap's 256-entry table;
         /// non-modifier keys map to None.
         /// </summary>
-        private static readonly IReadOnlyList<ModifierKey> mapping;
+        private static readonly IReadOnlyList<ModifierKey> modifierTable;
         /// <summary>
         /// Single instance, created lazily by GetInstance.
         /// </summary>
-        private static HotkeyManager modifiers;
+        private static HotkeyManager instance;
         /// <summary>
         /// Every defined Xbutton value; a button code found here is stored in xButtonHotKeys, and
-        /// any other code goes to mouseHotKeys.
+        /// any other code goes to combinationHotKeys.
         /// </summary>
         private static readonly List<Xbutton> xButtons;
         /// <summary>
@@ -36,7 +36,7 @@ namespace Core
         /// 512-slot block.
         /// </summary>
         private readonly HotKey[] hotKeys;
-        private readonly Dictionary<Xbutton, HotKey> mouseHotKeys;
+        private readonly Dictionary<Xbutton, HotKey> combinationHotKeys;
         private readonly Dictionary<Xbutton, HotKey> xButtonHotKeys;
         /// <summary>
         /// Hotkey matched by the last key-down and not yet acted on; the following key event
@@ -45,14 +45,14 @@ namespace Core
         private HotKey currentHotKey;
         /// <summary>
         /// Modifier flags currently held; key-down adds a flag and key-up removes it, both looked
-        /// up in mapping.
+        /// up in modifierTable.
         /// </summary>
-        private ModifierKey key;
+        private ModifierKey heldModifiers;
         private Dispatcher dispatcher;
 
         private HotkeyManager()
         {
-            mouseHotKeys = new Dictionary<Xbutton, HotKey>();
+            combinationHotKeys = new Dictionary<Xbutton, HotKey>();
             xButtonHotKeys = new Dictionary<Xbutton, HotKey>();
             var maxModifier = Enum.GetValues(typeof(ModifierKey)).Cast<int>().Max();
             // The array gets one 512-slot block per set of held flags, which reach twice the
@@ -78,7 +78,7 @@ namespace Core
         {
             // Creates the instance on the first call without locking; later calls return the same
             // object.
-            return modifiers ?? (modifiers = new HotkeyManager());
+            return instance ?? (instance = new HotkeyManager());
         }
 
         /// <summary>
@@ -90,9 +90,9 @@ namespace Core
             if (h.IsEmpty())
                 return;
 
-            // Every registered hotkey reports enable changes to isEnabledCallback, which decides
+            // Every registered hotkey reports enable changes to HotKey_EnabledChanged, which decides
             // whether the gamepad poller runs.
-            h.AddEnabledChangedHandler(new Action<bool>(isEnabledCallback));
+            h.AddEnabledChangedHandler(HotKey_EnabledChanged);
 
             if (h.GetHotKeyType() == HotKeyType.OrdinaryKey)
             {
@@ -109,14 +109,14 @@ namespace Core
                 return;
             }
 
-            HotKey existeHotKey;
+            HotKey existingHotKey;
             // Replacing an existing button entry raises Released on the old hotkey and stores the
             // new one without raising Pressed; only a first entry raises Pressed.
             if (IsXButton((Xbutton)h.KeyCode))
             {
-                if (xButtonHotKeys.TryGetValue((Xbutton)h.KeyCode, out existeHotKey))
+                if (xButtonHotKeys.TryGetValue((Xbutton)h.KeyCode, out existingHotKey))
                 {
-                    existeHotKey.RaiseReleased();
+                    existingHotKey.RaiseReleased();
                     xButtonHotKeys[(Xbutton)h.KeyCode] = h;
                 }
                 else
@@ -129,32 +129,32 @@ namespace Core
 
             // Same replace-or-add rule as for Xbutton codes, applied to codes outside the Xbutton
             // set.
-            if (mouseHotKeys.TryGetValue((Xbutton)h.KeyCode, out existeHotKey))
+            if (combinationHotKeys.TryGetValue((Xbutton)h.KeyCode, out existingHotKey))
             {
-                existeHotKey.RaiseReleased();
-                mouseHotKeys[(Xbutton)h.KeyCode] = h;
+                existingHotKey.RaiseReleased();
+                combinationHotKeys[(Xbutton)h.KeyCode] = h;
                 return;
             }
 
-            mouseHotKeys.Add((Xbutton)h.KeyCode, h);
+            combinationHotKeys.Add((Xbutton)h.KeyCode, h);
             h.RaisePressed();
         }
 
         /// <summary>
         /// Occurs when a hotkey is enabled or disabled; starts or stops gamepad polling.
         /// </summary>
-        /// <param name="e"></param>
-        private void isEnabledCallback(bool e)
+        /// <param name="enabled"></param>
+        private void HotKey_EnabledChanged(bool enabled)
         {
             var poller = GamepadPoller.Instance();
             // Returns at once when the poller's running state already equals the reported flag;
             // for example, enabling a hotkey while polling is already on stops here.
-            if (poller.IsPolling() == e)
+            if (poller.IsPolling() == enabled)
                 return;
 
             // Otherwise polling runs exactly when at least one gamepad hotkey is enabled, no
             // matter which hotkey raised the change.
-            var hasHotkeys = mouseHotKeys.Values.Any(key => key.Enable)
+            var hasHotkeys = combinationHotKeys.Values.Any(key => key.Enable)
                 || xButtonHotKeys.Values.Any(key => key.Enable);
             if (hasHotkeys)
                 poller.Start();
@@ -183,27 +183,27 @@ namespace Core
             {
                 if (IsXButton((Xbutton)hk.KeyCode))
                 {
-                    HotKey existeHotKey;
-                    if (xButtonHotKeys.TryGetValue((Xbutton)hk.KeyCode, out existeHotKey))
+                    HotKey existingHotKey;
+                    if (xButtonHotKeys.TryGetValue((Xbutton)hk.KeyCode, out existingHotKey))
                     {
                         xButtonHotKeys.Remove((Xbutton)hk.KeyCode);
-                        existeHotKey.RaiseReleased();
+                        existingHotKey.RaiseReleased();
                     }
                 }
                 else
                 {
-                    HotKey existeHotKey;
-                    if (mouseHotKeys.TryGetValue((Xbutton)hk.KeyCode, out existeHotKey))
+                    HotKey existingHotKey;
+                    if (combinationHotKeys.TryGetValue((Xbutton)hk.KeyCode, out existingHotKey))
                     {
-                        mouseHotKeys.Remove((Xbutton)hk.KeyCode);
-                        existeHotKey.RaiseReleased();
+                        combinationHotKeys.Remove((Xbutton)hk.KeyCode);
+                        existingHotKey.RaiseReleased();
                     }
                 }
             }
 
             // The enable-change handler is detached in every branch, including when no matching
             // entry was found.
-            hk.RemoveEnabledChangedHandler(new Action<bool>(isEnabledCallback));
+            hk.RemoveEnabledChangedHandler(HotKey_EnabledChanged);
         }
 
         /// <summary>
@@ -211,14 +211,14 @@ namespace Core
         /// </summary>
         /// <param name="modifiers"></param>
         /// <param name="virtualKeyCode"></param>
-        /// <param name="virtualKeyCodeAlt"></param>
+        /// <param name="oemCode"></param>
         /// <returns>hotKeys index</returns>
-        private static int GetHotKeyIndex(int modifiers, int virtualKeyCode, int virtualKeyCodeAlt)
+        private static int GetHotKeyIndex(int modifiers, int virtualKeyCode, int oemCode)
         {
             // Example: modifier flags 3 with virtual key 0x41 give 3*512+65 = 1601. Only key code
-            // 0xff adds the alternate code, so keys that share 0xff are told apart by it.
+            // 0xff adds the OEM code, so keys that share 0xff are told apart by it.
             return (modifiers * 512) + virtualKeyCode
-                    + (virtualKeyCode == 0xff ? virtualKeyCodeAlt : 0);
+                    + (virtualKeyCode == 0xff ? oemCode : 0);
         }
 
         /// <summary>
@@ -228,7 +228,7 @@ namespace Core
         /// <param name="e"></param>
         private void Hook_KeyDown(object sender, KeyHookEventArgs e)
         {
-            // Injected and active-state events are ignored and leave key and currentHotKey
+            // Injected and active-state events are ignored and leave heldModifiers and currentHotKey
             // unchanged.
             if (e.IsInjected())
                 return;
@@ -238,22 +238,22 @@ namespace Core
 
             if (e.KeyValue < 512)
             {
-                var m = mapping[e.KeyValue];
+                var m = modifierTable[e.KeyValue];
 
-                // Modifier keys add their flag; other keys map to None and leave key unchanged.
-                key |= m;
+                // Modifier keys add their flag; other keys map to None and leave heldModifiers unchanged.
+                heldModifiers |= m;
 
                 if (m == ModifierKey.None)
                 {
                     // Looks up the combination of held modifiers, key code and the event's scan
                     // code.
-                    var index = GetHotKeyIndex((int)key, e.KeyValue, e.GetScanCode());
+                    var index = GetHotKeyIndex((int)heldModifiers, e.KeyValue, e.GetScanCode());
 
                     var hotKey = hotKeys[index];
                     if (hotKey != null)
                     {
                         if (hotKey.Enable)
-                            hotKey.NotifyModifierChanged(key);
+                            hotKey.NotifyModifierChanged(heldModifiers);
 
                         currentHotKey = hotKey;
 
@@ -270,9 +270,9 @@ namespace Core
                 if (currentHotKey != null)
                 {
                     if (currentHotKey.Enable)
-                        currentHotKey.ExecuteAction(key);
+                        currentHotKey.ExecuteAction(heldModifiers);
 
-                    foreach (var el in ModifierKeyMap.GetKeysForModifier(key))
+                    foreach (var el in ModifierKeyMap.GetKeysForModifier(heldModifiers))
                     {
                         if (!KeyboardSimulator.IsKeyDown(el))
                             KeyboardSimulator.SendKeyDown(el);
@@ -297,16 +297,16 @@ namespace Core
             if (Global.GlobalKeyCapture)
                 return;
 
-            // Codes of 512 or more leave key and currentHotKey untouched.
+            // Codes of 512 or more leave heldModifiers and currentHotKey untouched.
             if (e.KeyValue >= 512)
                 return;
 
-            var m = mapping[e.KeyValue];
+            var m = modifierTable[e.KeyValue];
 
             if (currentHotKey != null)
             {
                 if (currentHotKey.Enable)
-                    currentHotKey.ExecuteAction(key);
+                    currentHotKey.ExecuteAction(heldModifiers);
 
                 // Only the event whose key code and scan code equal the hotkey's key code and OEM
                 // code is marked handled.
@@ -321,7 +321,7 @@ namespace Core
                 if ((currentHotKey.GetModifier() & (ModifierKey.LWin | ModifierKey.RWin)) != 0)
                     KeyboardSimulator.SendKeyPress(Keys.LControlKey);
 
-                foreach (var el in ModifierKeyMap.GetKeysForModifier(key))
+                foreach (var el in ModifierKeyMap.GetKeysForModifier(heldModifiers))
                 {
                     if (!KeyboardSimulator.IsKeyDown(el))
                         KeyboardSimulator.SendKeyDown(el);
@@ -332,19 +332,19 @@ namespace Core
 
             // The released key's flag is removed last, so the action and the re-sent key-downs
             // above still see it as held.
-            key &= ~(m);
+            heldModifiers &= ~m;
         }
 
         /// <summary>
         /// Hook_KeyDown is attached through SubscribeKeyDown and Hook_KeyUp through SubscribeKeyUp.
-        /// Tapped buttons are looked up in mouseHotKeys and Pressed buttons in xButtonHotKeys.
+        /// Tapped buttons are looked up in combinationHotKeys and Pressed buttons in xButtonHotKeys.
         /// </summary>
         private void RegisterEvents()
         {
-            KeyboardHook.SubscribeKeyDown(new KeyboardHook.KeyboardHookHandler(Hook_KeyDown));
-            KeyboardHook.SubscribeKeyUp(new KeyboardHook.KeyboardHookHandler(Hook_KeyUp));
-            GamepadPoller.Instance().Tapped += new GamepadPoller.ButtonEventHandler(MouseSender_Callback);
-            GamepadPoller.Instance().Pressed += new GamepadPoller.ButtonEventHandler(XSender_Callback);
+            KeyboardHook.SubscribeKeyDown(Hook_KeyDown);
+            KeyboardHook.SubscribeKeyUp(Hook_KeyUp);
+            GamepadPoller.Instance().Tapped += Poller_Tapped;
+            GamepadPoller.Instance().Pressed += Poller_Pressed;
         }
 
         private bool IsXButton(Xbutton button)
@@ -359,7 +359,7 @@ namespace Core
             return false;
         }
 
-        private void XSender_Callback(Xbutton button)
+        private void Poller_Pressed(Xbutton button)
         {
             HotKey hk;
             if (xButtonHotKeys.TryGetValue(button, out hk)
@@ -367,17 +367,17 @@ namespace Core
             {
                 // Invoke runs the action on the dispatcher's thread and waits for it to finish.
                 // Dispatcher starts out null, so it must be set before gamepad events arrive.
-                Dispatcher.Invoke(new Action(() => hk.ExecuteAction(ModifierKey.None)));
+                Dispatcher.Invoke(() => hk.ExecuteAction(ModifierKey.None));
             }
         }
 
-        private void MouseSender_Callback(Xbutton button)
+        private void Poller_Tapped(Xbutton button)
         {
             HotKey hk;
-            if (mouseHotKeys.TryGetValue(button, out hk)
+            if (combinationHotKeys.TryGetValue(button, out hk)
                 && hk.Enable)
             {
-                Dispatcher.Invoke(new Action(() => hk.ExecuteAction(ModifierKey.None)));
+                Dispatcher.Invoke(() => hk.ExecuteAction(ModifierKey.None));
             }
         }
 
@@ -385,7 +385,7 @@ namespace Core
         {
             // Calling GetModifierTable runs ModifierKeyMap's static constructor first, so its
             // bindings exist before the table is built.
-            mapping = ModifierKeyMap.GetModifierTable();
+            modifierTable = ModifierKeyMap.GetModifierTable();
             xButtons = Enum.GetValues(typeof(Xbutton)).Cast<Xbutton>().ToList();
         }
     }
