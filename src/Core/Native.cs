@@ -73,10 +73,6 @@ namespace Core
         /// <param name="key"></param>
         public static void SendKeyDown(Keys key)
         {
-            NativeInput ip;
-
-            NativeInput[] array;
-
             // Mapping type 0 makes MapVirtualKey turn the virtual-key code into a scan code, so
             // the record carries both; dwFlags 0 makes it a key-down.
             var down = new NativeInput()
@@ -94,9 +90,8 @@ namespace Core
                     }
                 }
             };
-            ip = down;
 
-            array = new NativeInput[] { ip };
+            var array = new NativeInput[] { down };
 
             IsSimulating = true;
             // SendInput returns how many records it inserted; 0 means none were inserted, which
@@ -114,10 +109,6 @@ namespace Core
         /// <param name="key"></param>
         public static void SendKeyPress(Keys key)
         {
-            NativeInput ip;
-
-            NativeInput[] array;
-
             // One scan code serves both the press and the release record.
             ushort code = (ushort)NativeMethods.MapVirtualKey((uint)key, 0);
 
@@ -136,7 +127,6 @@ namespace Core
                     }
                 }
             };
-            ip = down;
 
             // The release record differs from the press only by the key-up flag.
             var up = new NativeInput()
@@ -155,7 +145,7 @@ namespace Core
                 }
             };
 
-            array = new NativeInput[] { ip, up };
+            var array = new NativeInput[] { down, up };
 
             IsSimulating = true;
             // Both records go in one SendInput call, so no other input is inserted between press
@@ -183,11 +173,11 @@ namespace Core
         /// <summary>
         /// injected defaults to false when the hook does not pass it.
         /// </summary>
-        public KeyHookEventArgs(Keys e, int scanCode, bool injected = false)
+        public KeyHookEventArgs(Keys keyData, int scanCode, bool injected = false)
         {
             this.scanCode = scanCode;
             isInjected = injected;
-            keyData = e;
+            this.keyData = keyData;
         }
 
         /// <summary>
@@ -352,7 +342,7 @@ namespace Core
         /// <summary>
         /// Cached result of BuildModifierTable, built on the first GetModifierTable call.
         /// </summary>
-        private static IReadOnlyList<ModifierKey> mapping;
+        private static IReadOnlyList<ModifierKey> modifierTable;
 
         private static readonly IReadOnlyList<ModifierKeyMap> maps;
 
@@ -446,7 +436,7 @@ namespace Core
         public static IReadOnlyList<ModifierKey> GetModifierTable()
         {
             // Builds the table once and caches it; later calls return the same list.
-            return mapping ?? (mapping = BuildModifierTable(maps));
+            return modifierTable ?? (modifierTable = BuildModifierTable(maps));
         }
 
         /// <summary>
