@@ -13,17 +13,17 @@ namespace Trainer
     {
         public delegate void CaptureComplete(ModifierKey modifierKeys, int keyCode, int scanCode);
 
-        private static readonly IReadOnlyList<ModifierKey> FilterKeys = ModifierKeyMap.GetModifierTable();
+        private static readonly IReadOnlyList<ModifierKey> ModifierTable = ModifierKeyMap.GetModifierTable();
         private ModifierKey _modifierKeys;
-        private bool _runing;
+        private bool _running;
 
         public event CaptureComplete Complete;
 
         public void Start()
         {
-            if (_runing) return;
+            if (_running) return;
             Global.GlobalKeyCapture = true;
-            _runing = true;
+            _running = true;
             _modifierKeys = ModifierKey.None;
             KeyboardHook.SubscribeKeyDown(OnKeyDown);
             KeyboardHook.SubscribeKeyUp(OnKeyUp);
@@ -31,30 +31,30 @@ namespace Trainer
 
         public void Stop()
         {
-            if (!_runing) return;
+            if (!_running) return;
             Global.GlobalKeyCapture = false;
-            _runing = false;
+            _running = false;
             KeyboardHook.UnsubscribeKeyDown(OnKeyDown);
             KeyboardHook.UnsubscribeKeyUp(OnKeyUp);
         }
 
         private void OnKeyDown(object sender, KeyHookEventArgs e)
         {
-            if (_runing) e.SetHandled(true);
+            if (_running) e.SetHandled(true);
             else return;
             if (e.KeyValue < 256)
-                _modifierKeys |= FilterKeys[e.KeyValue];
+                _modifierKeys |= ModifierTable[e.KeyValue];
         }
 
         private void OnKeyUp(object sender, KeyHookEventArgs e)
         {
-            if (_runing) e.SetHandled(true);
+            if (_running) e.SetHandled(true);
             else return;
             if (e.KeyValue < 256)
             {
                 // A modifier released before the main key loses its bit first, so only modifiers
                 // still held when the main key comes up are reported.
-                var upkey = FilterKeys[e.KeyValue];
+                var upkey = ModifierTable[e.KeyValue];
                 _modifierKeys &= ~upkey;
                 if (upkey == ModifierKey.None)
                 {

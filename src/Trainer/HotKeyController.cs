@@ -30,8 +30,7 @@ namespace Trainer
         {
             // Held flags reach twice the largest value less one, so each key gets that many slots.
             _modifierKeyCount = Enum.GetValues(typeof (ModifierKey)).Cast<int>().Max()*2;
-            var count = KeyCount*_modifierKeyCount;
-            _hotKeys = new HotKey[count];
+            _hotKeys = new HotKey[KeyCount*_modifierKeyCount];
             Register();
         }
 
@@ -81,7 +80,7 @@ namespace Trainer
                 return;
             if (e.KeyValue < KeyCount)
             {
-                var key = MkMap[e.KeyValue];
+                var key = ModifierTable[e.KeyValue];
                 _modifierKeys = _modifierKeys | key;
                 if (key == ModifierKey.None) // 正常键
                 {
@@ -120,7 +119,7 @@ namespace Trainer
                 return;
             if (e.KeyValue < KeyCount)
             {
-                var key = MkMap[e.KeyValue];
+                var key = ModifierTable[e.KeyValue];
                 if (_lastHotKey != null)
                 {
                     _lastHotKey.OnUp(_modifierKeys);
@@ -154,6 +153,6 @@ namespace Trainer
             KeyboardHook.SubscribeKeyUp(KeyUp);
         }
 
-        private static readonly IReadOnlyList<ModifierKey> MkMap = ModifierKeyMap.GetModifierTable();
+        private static readonly IReadOnlyList<ModifierKey> ModifierTable = ModifierKeyMap.GetModifierTable();
     }
 }
