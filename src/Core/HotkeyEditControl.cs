@@ -442,8 +442,7 @@ namespace Core
 		{
 			if( !( obj is HotKey ) )
 				return false;
-			HotKey other = ( HotKey )obj;
-			return this.IsSameAs( other );
+			return this.IsSameAs( ( HotKey )obj );
 		}
 
 		/// <summary>
@@ -703,14 +702,14 @@ namespace Core
 			if( code >= 0 )
 			{
 				KeyboardLowLevelData data = ( KeyboardLowLevelData )Marshal.PtrToStructure( lParam, typeof( KeyboardLowLevelData ) );
-				if( KeyboardHook.keyUpHandlers != null // KeyUp != null
+				if( KeyboardHook.keyUpHandlers != null
 					&& ( wParam == 257 || wParam == 261 ) )
 				{
 					KeyHookEventArgs upArgs = new KeyHookEventArgs( ( Keys )data.VirtualKeyCode, data.ScanCode, KeyboardSimulator.IsSimulating );
 					KeyboardHook.keyUpHandlers( null, upArgs );
 					handled = upArgs.IsHandled();
 				}
-				if( KeyboardHook.keyDownHandlers != null // KeyDown != null
+				if( KeyboardHook.keyDownHandlers != null
 					&& ( wParam == 256 || wParam == 260 ) )
 				{
 					KeyHookEventArgs downArgs = new KeyHookEventArgs( ( Keys )data.VirtualKeyCode, data.ScanCode, KeyboardSimulator.IsSimulating );

@@ -40,8 +40,7 @@ namespace Trainer
         public override bool Equals(object obj)
         {
             if (!(obj is HotKey)) return false;
-            var key = (HotKey) obj;
-            return Equals(key);
+            return Equals((HotKey) obj);
         }
 
         protected bool Equals(HotKey other)
