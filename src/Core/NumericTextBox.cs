@@ -2,7 +2,7 @@
  * Turns typed or pasted text into a boxed number of the selected DataType and reports it through
  * ValueChanged. Input is checked in stages. OnPreviewTextInput and the paste handler reject
  * characters and strings that cannot belong to the kind. OnTextChanged then parses the whole text
- * with TryFormat, clamps it to Min and Max, and raises the event. SetNumericValue works in the
+ * with TryParse, clamps it to Min and Max, and raises the event. SetNumericValue works in the
  * other direction: it formats a value into Text, which re-enters OnTextChanged. The kind,
  * hexadecimal and negative flags are plain fields, so they must be set before a value is assigned
  * or text is parsed, because every parse and format reads them.
@@ -43,7 +43,7 @@ namespace Core
         private static readonly Regex regex_full_float = new Regex(@"^(?:\+|\-)?\d+(?:\.\d+)?$", RegexOptions.Compiled);
 
         /// <summary>
-        /// Lower limit read by OnTextChanged. Null means no limit, and a limit whose text TryFormat
+        /// Lower limit read by OnTextChanged. Null means no limit, and a limit whose text TryParse
         /// cannot parse for the current kind is skipped.
         /// </summary>
         public static readonly DependencyProperty MinProperty = DependencyProperty.Register(nameof(Min), typeof(object), typeof(NumericTextBox), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, MinChanged));
@@ -102,13 +102,12 @@ namespace Core
 
         public bool HasValue() => value != null;
         /// <summary>
-        /// Reparses the current Text and ignores the TryFormat result, so unparseable text stores a
+        /// Reparses the current Text and ignores the TryParse result, so unparseable text stores a
         /// zero of the current kind and HasValue is always true afterwards.
         /// </summary>
         public object ParseText()
         {
-            TryFormat(Text, out var formattedValue);
-            value = formattedValue;
+            TryParse(Text, out value);
             return value;
         }
         /// <summary>
@@ -221,7 +220,7 @@ namespace Core
         /// receives a boxed number of exactly that type, or a zero of it on failure, so callers
         /// never see null from here.
         /// </summary>
-        private bool TryFormat(string text, out object value)
+        private bool TryParse(string text, out object value)
         {
             // Integer kinds use the hex or Number style with the current culture. The float and
             // double branches below call the default TryParse, so the hex flag does not change
@@ -248,7 +247,7 @@ namespace Core
                 case DataType.UInt:
                 case DataType.UIntPtr:
                     result = uint.TryParse(text, numberStyles, numberFormatInfo, out var uintValue);
-                    value = result ? (uint) uintValue : 0u;
+                    value = result ? uintValue : 0u;
                     break;
                 case DataType.Float:
                 case DataType.FloatPtr:
@@ -637,8 +636,8 @@ namespace Core
         {
             base.OnLostKeyboardFocus(e);
             // Text left below Min while typing is raised to Min once the box loses focus.
-            if (Min != null && TryFormat(Text, out var formattedValue) && TryFormat(Min.ToString(), out var formattedMin)
-                && ((IComparable) formattedValue).CompareTo(formattedMin) < 0)
+            if (Min != null && TryParse(Text, out var parsedValue) && TryParse(Min.ToString(), out var parsedMin)
+                && ((IComparable) parsedValue).CompareTo(parsedMin) < 0)
             {
                 Text = Min.ToString();
             }
@@ -652,7 +651,7 @@ namespace Core
         {
             base.OnTextChanged(e);
 
-            if (!TryFormat(Text, out var formattedValue))
+            if (!TryParse(Text, out var parsedValue))
             {
                 return;
             }
@@ -663,9 +662,9 @@ namespace Core
             // ValueChanged reports 100. While the box has focus, a value below Min is kept as typed
             // but not stored, since more digits may still bring it into range; losing focus raises
             // it to Min.
-            if (Min != null && TryFormat(Min.ToString(), out var formattedMin))
+            if (Min != null && TryParse(Min.ToString(), out var parsedMin))
             {
-                if (((IComparable) formattedValue).CompareTo(formattedMin) < 0)
+                if (((IComparable) parsedValue).CompareTo(parsedMin) < 0)
                 {
                     if (!IsKeyboardFocused)
                         Text = Min.ToString();
@@ -673,9 +672,9 @@ namespace Core
                 }
             }
 
-            if (Max != null && TryFormat(Max.ToString(), out var formattedMax))
+            if (Max != null && TryParse(Max.ToString(), out var parsedMax))
             {
-                if (((IComparable) formattedValue).CompareTo(formattedMax) > 0)
+                if (((IComparable) parsedValue).CompareTo(parsedMax) > 0)
                 {
                     Text = Max.ToString();
                     return;
@@ -683,8 +682,8 @@ namespace Core
             }
 
             // Only a parsed value inside the limits is stored and reported.
-            value = formattedValue;
-            ValueChanged?.Invoke(formattedValue);
+            value = parsedValue;
+            ValueChanged?.Invoke(parsedValue);
         }
     }
 }
