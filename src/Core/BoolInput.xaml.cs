@@ -35,7 +35,7 @@ namespace Core
                 // Checked or Unchecked, which writes the same value back.
                 CbxValue.IsChecked = (bool) varValue.Value;
 
-                LbTitle.Text = (string) varValue.Title;
+                LbTitle.Text = varValue.Title;
             }
         }
 

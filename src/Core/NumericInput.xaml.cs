@@ -37,7 +37,7 @@ namespace Core
                 // writes back to VarValue.Value.
                 NbValue.SetNumericValue(varValue.Value);
 
-                TbTitle.Text = (string) varValue.Title;
+                TbTitle.Text = varValue.Title;
                 TbType.Text = GetCategoryDescription(varValue.GetDataType());
             }
         }
@@ -60,7 +60,7 @@ namespace Core
             // When IsHidden() is true, the hex label is used whatever the kind.
             if (VarValue.IsHidden())
             {
-                return (string) LocalizedText.Instance.GetHexFormat();
+                return LocalizedText.Instance.GetHexFormat();
             }
             else
             {
@@ -77,7 +77,7 @@ namespace Core
                     case DataType.ShortPtr:
                     case DataType.IntPtr:
                     case DataType.LongPtr:
-                        value = (string) LocalizedText.Instance.GetIntFormat();
+                        value = LocalizedText.Instance.GetIntFormat();
                         break;
                     case DataType.Byte:
                     case DataType.UShort:
@@ -87,13 +87,13 @@ namespace Core
                     case DataType.UShortPtr:
                     case DataType.UIntPtr:
                     case DataType.ULongPtr:
-                        value = (string) LocalizedText.Instance.GetUintFormat();
+                        value = LocalizedText.Instance.GetUintFormat();
                         break;
                     case DataType.Float:
                     case DataType.Double:
                     case DataType.FloatPtr:
                     case DataType.DoublePtr:
-                        value = (string) LocalizedText.Instance.GetFloatFormat();
+                        value = LocalizedText.Instance.GetFloatFormat();
                         break;
                 }
 

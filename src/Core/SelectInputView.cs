@@ -27,7 +27,7 @@ namespace Core
             set
             {
                 _varValue = value;
-                TbTitle.Text = (string)_varValue.Title;
+                TbTitle.Text = _varValue.Title;
                 DrawUIFromSelect();
             }
         }
@@ -68,13 +68,12 @@ namespace Core
             var selValue = _varValue.Value;
             foreach (Pair<string, object> item in _varValue.GetChildren())
             {
-                LocalizedString ts = Extensions.ParsePair(item.Key);
                 // Sharing the variable's Name as GroupName makes these buttons exclusive with each
                 // other. Tag keeps the choice's value for ChangeData and Refresh.
                 var radio = new RadioButton
                 {
                     GroupName = _varValue.Name,
-                    Content = ts,
+                    Content = Extensions.ParsePair(item.Key),
                     Tag = item.Value
                 };
                 // RegisterEvent only hooks buttons already in the panel, so this initial check
