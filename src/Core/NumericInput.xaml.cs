@@ -1,8 +1,8 @@
 /*
  * Shows a Variable as a title, a NumericTextBox and a type label. It passes the Variable's data
- * type and its IsHidden and IsDerived results to NbValue before the value. Edits return through
- * NbValue's ValueChanged and are written to the Variable; Refresh pushes the Variable's current
- * Value into the box.
+ * type and its IsHexadecimal and IsNegative results to NbValue before the value. Edits return
+ * through NbValue's ValueChanged and are written to the Variable; Refresh pushes the Variable's
+ * current Value into the box.
  */
 using System.Windows;
 using System.Windows.Controls;
@@ -30,8 +30,8 @@ namespace Core
                 varValue = value;
 
                 NbValue.SetKind(varValue.GetDataType());
-                NbValue.SetIsHexadecimal(varValue.IsHidden());
-                NbValue.SetIsNegative(varValue.IsDerived());
+                NbValue.SetIsHexadecimal(varValue.IsHexadecimal());
+                NbValue.SetIsNegative(varValue.IsNegative());
                 // The kind and both flags must be set before this call, because SetNumericValue
                 // negates and formats with them. The Text it sets raises ValueChanged, which
                 // writes back to VarValue.Value.
@@ -57,8 +57,8 @@ namespace Core
 
         private string GetCategoryDescription(DataType category)
         {
-            // When IsHidden() is true, the hex label is used whatever the kind.
-            if (VarValue.IsHidden())
+            // When IsHexadecimal() is true, the hex label is used whatever the kind.
+            if (VarValue.IsHexadecimal())
             {
                 return LocalizedText.Instance.GetHexFormat();
             }

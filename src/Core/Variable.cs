@@ -9,19 +9,19 @@ namespace Core
     internal class Variable
     {
         private readonly DataType dataType;
-        private readonly bool hidden;
-        private readonly bool derived;
+        private readonly bool hexadecimal;
+        private readonly bool negative;
         private readonly IEnumerable<Pair<string, object>> children;
 
-        public Variable(string name, string title, DataType dataType, object value, bool hidden = false,
-            bool derived = false, IEnumerable<Pair<string, object>> children = null)
+        public Variable(string name, string title, DataType dataType, object value,
+            bool hexadecimal = false, bool negative = false, IEnumerable<Pair<string, object>> children = null)
         {
             Name = name;
             Title = title;
             Value = value;
             this.dataType = dataType;
-            this.hidden = hidden;
-            this.derived = derived;
+            this.hexadecimal = hexadecimal;
+            this.negative = negative;
             this.children = children ?? new Pair<string, object>[0];
         }
 
@@ -39,17 +39,17 @@ namespace Core
         /// <summary>
         /// Whether the value is shown in hexadecimal.
         /// </summary>
-        public bool IsHidden()
+        public bool IsHexadecimal()
         {
-            return hidden;
+            return hexadecimal;
         }
 
         /// <summary>
         /// Whether the value is shown negated.
         /// </summary>
-        public bool IsDerived()
+        public bool IsNegative()
         {
-            return derived;
+            return negative;
         }
 
         public IEnumerable<Pair<string, object>> GetChildren()
