@@ -90,8 +90,8 @@ namespace Core
             if (h.IsEmpty())
                 return;
 
-            // Every registered hotkey reports enable changes to HotKey_EnabledChanged, which decides
-            // whether the gamepad poller runs.
+            // Every registered hotkey reports enable changes to HotKey_EnabledChanged, which
+            // decides whether the gamepad poller runs.
             h.AddEnabledChangedHandler(HotKey_EnabledChanged);
 
             if (h.GetHotKeyType() == HotKeyType.OrdinaryKey)
@@ -228,8 +228,8 @@ namespace Core
         /// <param name="e"></param>
         private void Hook_KeyDown(object sender, KeyHookEventArgs e)
         {
-            // Injected and active-state events are ignored and leave heldModifiers and currentHotKey
-            // unchanged.
+            // Injected and active-state events are ignored and leave heldModifiers and
+            // currentHotKey unchanged.
             if (e.IsInjected())
                 return;
 
@@ -240,7 +240,8 @@ namespace Core
             {
                 var m = modifierTable[e.KeyValue];
 
-                // Modifier keys add their flag; other keys map to None and leave heldModifiers unchanged.
+                // Modifier keys add their flag; other keys map to None and leave heldModifiers
+                // unchanged.
                 heldModifiers |= m;
 
                 if (m == ModifierKey.None)
@@ -337,7 +338,8 @@ namespace Core
 
         /// <summary>
         /// Hook_KeyDown is attached through SubscribeKeyDown and Hook_KeyUp through SubscribeKeyUp.
-        /// Tapped buttons are looked up in combinationHotKeys and Pressed buttons in xButtonHotKeys.
+        /// Tapped buttons are looked up in combinationHotKeys and Pressed buttons in
+        /// xButtonHotKeys.
         /// </summary>
         private void RegisterEvents()
         {

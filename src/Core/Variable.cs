@@ -14,7 +14,8 @@ namespace Core
         private readonly IEnumerable<Pair<string, object>> children;
 
         public Variable(string name, string title, DataType dataType, object value,
-            bool hexadecimal = false, bool negative = false, IEnumerable<Pair<string, object>> children = null)
+            bool hexadecimal = false, bool negative = false,
+            IEnumerable<Pair<string, object>> children = null)
         {
             Name = name;
             Title = title;
